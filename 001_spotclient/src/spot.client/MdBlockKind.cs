@@ -1,0 +1,9 @@
+namespace Spot.Client
+{
+    public enum MdBlockKind
+    {
+        Paragraph,
+        Bullet,
+        Heading,
+    }
+}

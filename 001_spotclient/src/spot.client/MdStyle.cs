@@ -1,0 +1,9 @@
+namespace Spot.Client
+{
+    public enum MdStyle
+    {
+        Plain,
+        Bold,
+        Code,
+    }
+}
