@@ -3,11 +3,7 @@ using System.Text;
 
 namespace Spot.Client;
 
-public enum MdStyle { Plain, Bold, Code }
-
 public sealed record MdRun(string Text, MdStyle Style);
-
-public enum MdBlockKind { Paragraph, Heading, Bullet }
 
 public sealed record MdBlock(MdBlockKind Kind, int Indent, IReadOnlyList<MdRun> Runs);
 
