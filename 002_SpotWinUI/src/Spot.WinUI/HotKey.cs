@@ -32,8 +32,8 @@ internal sealed class HotKey : IDisposable
         _hwnd = hwnd;
         _onPress = onPress;
         _proc = Proc;
-        unchecked { SetWindowSubclass(hwnd, _proc, (nuint)1, 0); }
         (uint mods, uint key) = HotKeySpec.Parse(spec);
+        unchecked { SetWindowSubclass(hwnd, _proc, (nuint)1, 0); }
         Registered = Native.RegisterHotKey(hwnd, Id,
             mods | Native.MOD_NOREPEAT, key);
     }
