@@ -1,5 +1,5 @@
 // The library's example, against a running Spot daemon:
-//   dotnet run --project 001_spotclient/example -- "question" [mode]
+//   dotnet run --project examples/Spot.Client.Example -- "question" [mode]
 
 using System.Text;
 using Spot.Client;
