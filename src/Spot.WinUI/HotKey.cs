@@ -33,7 +33,7 @@ internal sealed class HotKey : IDisposable
         _onPress = onPress;
         _proc = Proc;
         (uint mods, uint key) = HotKeySpec.Parse(spec);
-        unchecked { SetWindowSubclass(hwnd, _proc, (nuint)1, 0); }
+        SetWindowSubclass(hwnd, _proc, 1, 0);
         Registered = Native.RegisterHotKey(hwnd, Id,
             mods | Native.MOD_NOREPEAT, key);
     }
@@ -47,6 +47,6 @@ internal sealed class HotKey : IDisposable
     public void Dispose()
     {
         Native.UnregisterHotKey(_hwnd, Id);
-        RemoveWindowSubclass(_hwnd, _proc, (nuint)1);
+        RemoveWindowSubclass(_hwnd, _proc, 1);
     }
 }
