@@ -21,12 +21,11 @@ public static class SpotConfig
                 if (!File.Exists(path))
                     continue;
                 using var doc = JsonDocument.Parse(File.ReadAllText(path));
-                var root = doc.RootElement;
-                if (root.TryGetProperty("hotkey", out var hk))
+                if (doc.RootElement.TryGetProperty("hotkey", out var hk))
                 {
                     var s = hk.GetString();
                     if (!string.IsNullOrEmpty(s))
-                        return s!;
+                        return s;
                 }
             }
             catch (IOException)

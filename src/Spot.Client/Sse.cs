@@ -79,7 +79,7 @@ public static class SseParser
                 return new SpotEvent { Type = "error", Reason = "bad event json: " + e.Message };
             }
         }
-        string name = string.IsNullOrEmpty(evName) ? ev.Type : evName!;
+        string name = string.IsNullOrEmpty(evName) ? ev.Type : evName;
         if (string.IsNullOrEmpty(name))
         {
             name = "message";
